@@ -13,7 +13,6 @@ namespace Photon.Realtime
     {
         public string Name;
         public int PlayerCount;
-        public bool IsOpen = true;
     }
 }
 
@@ -71,7 +70,7 @@ namespace Photon.Pun
 
         public static bool JoinRandomRoom()
         {
-            Room room = Rooms.FirstOrDefault(r => r.IsOpen);
+            Room room = Rooms.FirstOrDefault();
             if (room == null)
                 answer(b => b.OnJoinRandomFailed(32760, "No match found"));
             else
