@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Com.Norvotec.BioRunner;
 using Com.Norvotec.BioRunner.Example;
