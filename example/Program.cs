@@ -13,7 +13,7 @@ namespace Com.Norvotec.BioRunner.Example
     /// </summary>
     public static class Program
     {
-        const string USAGE = "usage: click join|create|exit, down|hold|up KEY, mouse DX DY, frames N, show, room PLAYERS, remote, bind CONTROL KEY";
+        const string USAGE = "usage: click join|create|exit, down|hold|up KEY, mouse DX DY, frames N, show, room PLAYERS, sync LEVEL, remote, bind CONTROL KEY";
 
         public static void Main()
         {
@@ -36,7 +36,8 @@ namespace Com.Norvotec.BioRunner.Example
 
         /// <summary>
         /// Keys take effect on the next frame; "room" adds an open room that other players hold,
-        /// "remote" spawns a Player that another client owns.
+        /// "sync" loads the level that such a room's master has loaded, as scene sync would, "remote"
+        /// spawns a Player that another client owns.
         /// </summary>
         public static string run(string line)
         {
@@ -77,6 +78,9 @@ namespace Com.Norvotec.BioRunner.Example
                         return show();
                     case "room":
                         PhotonNetwork.Rooms.Add(new Room { Name = "Hosted", PlayerCount = int.Parse(words[1]) });
+                        return null;
+                    case "sync":
+                        Engine.loadScene(int.Parse(words[1]));
                         return null;
                     case "remote":
                         Transform spawn = Engine.all<Manager>().Single().spawnPoint[0];

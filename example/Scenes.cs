@@ -52,6 +52,7 @@ namespace Com.Norvotec.BioRunner.Example
             Weapon weapon = root.AddComponent<Weapon>();
 
             controller.movementSpeed = 500;
+            controller._lungeForce = 40;
             controller.mouseSensitivity = 50;
             controller.ground = 1 << GROUND_LAYER;
             controller.Grappleable = 1 << GRAPPLEABLE_LAYER;

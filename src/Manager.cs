@@ -5,8 +5,8 @@ using UnityEngine;
 namespace Com.Norvotec.BioRunner
 {
     /// <summary>
-    /// Spawns networked players and enemies at a random spawn point, once each when the scene
-    /// starts.
+    /// Spawns networked players and enemies at a random spawn point when the scene starts: a
+    /// player for each client, the enemy once, by the master client.
     /// </summary>
     public class Manager : MonoBehaviourPunCallbacks
     {
@@ -17,7 +17,8 @@ namespace Com.Norvotec.BioRunner
         void Start()
         {
             spawnPlayer();
-            spawnEnemy();
+            if (PhotonNetwork.IsMasterClient)
+                spawnEnemy();
         }
 
         public void spawnPlayer()

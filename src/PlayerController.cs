@@ -225,7 +225,9 @@ namespace Com.Norvotec.BioRunner
                         isJumping = false;
                     }
 
-                    if (isLunging)
+                    // The cooldown starts with the push, so the impulse is added in one physics
+                    // step only.
+                    if (isLunging && _lungeCooldownTimer <= 0)
                     {
                         _lungeCooldownTimer = _lungeCooldown;
                         Vector3 ForceDirection = povCamTransform.forward * _lungeForce;

@@ -60,6 +60,10 @@ namespace Photon.Pun
         public static bool AutomaticallySyncScene;
         public static string GameVersion;
         public static Room CurrentRoom;
+        /// <summary>
+        /// The client that found its room empty is its master; one that joins a held room is not.
+        /// </summary>
+        public static bool IsMasterClient { get; private set; }
         static int _roomsMade;
 
         public static bool ConnectUsingSettings()
@@ -88,6 +92,7 @@ namespace Photon.Pun
 
         static void join(Room room)
         {
+            IsMasterClient = room.PlayerCount == 0;
             room.PlayerCount++;
             CurrentRoom = room;
             answer(b => b.OnJoinedRoom());
@@ -120,6 +125,7 @@ namespace Photon.Pun
         {
             Rooms.Clear();
             CurrentRoom = null;
+            IsMasterClient = false;
             _roomsMade = 0;
         }
     }

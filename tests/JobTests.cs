@@ -75,6 +75,11 @@ namespace Com.Norvotec.BioRunner.Tests
             Assert.Equal(0, Engine.buildIndex);
             Assert.Equal("Hosted", PhotonNetwork.CurrentRoom.Name);
             Assert.Equal(2, PhotonNetwork.CurrentRoom.PlayerCount);
+
+            // The level arrives by scene sync; the master client has spawned the enemy already.
+            type("sync 1", "frames 2");
+            Assert.Single(Engine.all<PlayerController>());
+            Assert.DoesNotContain(Engine.objects, g => g.name == "Enemy");
         }
 
         [Fact]
