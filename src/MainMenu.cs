@@ -8,7 +8,7 @@ namespace Com.Norvotec.BioRunner
     /// </summary>
     public class MainMenu : MonoBehaviour
     {
-        public Com.Norvotec.BioRunner.Launcher launcher;
+        public Launcher launcher;
 
         public void joinMatch()
         {

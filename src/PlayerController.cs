@@ -238,9 +238,6 @@ namespace Com.Norvotec.BioRunner
                         Invoke("resetLunge", _lungeDuration);
                     }
 
-                    //applying movement speed
-                    float _currentMovementSpeed = currentSpeed;
-
                     //changing FOV
                     if (!isSprinting && isGrounded)
                     {
@@ -300,7 +297,7 @@ namespace Com.Norvotec.BioRunner
                     playerSpeed.Normalize();
 
                     //converting speed from local to worldspace
-                    Vector3 newVelocity = transform.TransformDirection(playerSpeed) * _currentMovementSpeed * Time.deltaTime;
+                    Vector3 newVelocity = transform.TransformDirection(playerSpeed) * currentSpeed * Time.deltaTime;
 
                     if (isSwinging)
                         newVelocity = transform.TransformDirection(playerSpeed) * _swingSpeed * Time.deltaTime;
