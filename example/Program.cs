@@ -36,8 +36,8 @@ namespace Com.Norvotec.BioRunner.Example
 
         /// <summary>
         /// Keys take effect on the next frame; "room" adds an open room that other players hold,
-        /// "sync" loads the level that such a room's master has loaded, as scene sync would, "remote"
-        /// spawns a Player that another client owns.
+        /// "sync" loads the level that such a room's master has loaded, as scene sync would,
+        /// "remote" spawns a Player that another client owns.
         /// </summary>
         public static string run(string line)
         {
